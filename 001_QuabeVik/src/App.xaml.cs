@@ -15,6 +15,7 @@ using Xamarin.Essentials;
 using QuabeVik.Core.Helpers;
 using System.Threading.Tasks;
 using Common.Services;
+using NavigationPage = Xamarin.Forms.NavigationPage;
 
 namespace QuabeVik
 {

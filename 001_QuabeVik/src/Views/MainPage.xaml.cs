@@ -16,7 +16,7 @@ namespace QuabeVik.Views
         public MainPage()
         {
             this.InitializeComponent();
-            // XAML binds settings, commands and ScannedTags by name; they must match this view
+            // XAML binds the tag writer, commands and messages by name; they must match this view
             // model's property names.
             this.BindWithLifeCycle(Locate.ViewModel<MainViewModel>());
         }

@@ -1,4 +1,5 @@
 using QuabeVik.Core.Helpers;
+using QuabeVik.Core.Models;
 using System;
 using System.Collections.Generic;
 using System.Linq;

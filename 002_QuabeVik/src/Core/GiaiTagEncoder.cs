@@ -1,5 +1,6 @@
 using QuabeVik.Core.Enumerations;
 using QuabeVik.Core.Helpers;
+using QuabeVik.Core.Models;
 using System;
 using System.Collections.Generic;
 

@@ -9,6 +9,7 @@ using GalaSoft.MvvmLight;
 using GalaSoft.MvvmLight.Command;
 using GalaSoft.MvvmLight.Ioc;
 using GalaSoft.MvvmLight.Views;
+using QuabeVik.Core;
 using QuabeVik.Core.Enumerations;
 using QuabeVik.Core.Helpers;
 using QuabeVik.Core.Models;

@@ -58,7 +58,7 @@ namespace QuabeVik.Core.Models
             // Need to add Filters for MVCS tags which must be selected using the User serial number (Mask from 48 bit)
             if (IsSerialised && !string.IsNullOrEmpty(TransponderIdentifier) && TransponderIdentifier.Length > 8)
             {
-                command.SelectBank = Databank.UserMemory;
+                command.SelectBank = Databank.TransponderIdentifier;
                 command.SelectData = TransponderIdentifier;
                 command.SelectOffset = 0;
 

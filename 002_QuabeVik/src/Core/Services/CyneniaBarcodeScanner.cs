@@ -54,7 +54,7 @@ namespace QuabeVik.Core.Services
             // This is a fresh command with ResetParameters set, separate from the monitor that
             // listens for responses.
             BarcodeCommand barcodeCommand = new BarcodeCommand() { ResetParameters = true };
-            commander.ExecuteCommand(barcodeCommand);
+            commander.Execute(barcodeCommand);
             return true;
         }
 
@@ -66,7 +66,7 @@ namespace QuabeVik.Core.Services
             }
 
             AbortCommand abortCommand = new AbortCommand();
-            commander.ExecuteCommand(abortCommand);
+            commander.Execute(abortCommand);
             return true;
         }
 

@@ -1,0 +1,8 @@
+namespace QuabeVik.Core.Enumerations
+{
+    public enum PadLocation
+    {
+        Left,
+        Right
+    }
+}

@@ -1,0 +1,8 @@
+namespace QuabeVik.Core
+{
+    public interface ISoundPlayer
+    {
+        double Volume { get; set; }
+        void PlayEmbeddedResource(string resourceName);
+    }
+}
