@@ -10,7 +10,7 @@ using Xamarin.Forms.Platform.Android;
 using GalaSoft.MvvmLight.Ioc;
 using QuabeVik.Core.Models;
 using Common.Services;
-using Common.ViewModels.Locate;
+using static Common.ViewModels.Locate;
 using QuabeVik.Droid.Services;
 using QuabeVik.Core.Services;
 using TechnologySolutions.Rfid.AsciiProtocol;
@@ -183,7 +183,7 @@ namespace QuabeVik.Droid
 			if ( (int)Build.VERSION.SdkInt >= 31)	// Api31 is SAPI
 			{
 				if ( (Permission)ContextCompat.CheckSelfPermission(this, Manifest.Permission.BluetoothConnect)    == Permission.Denied
-				  || (Permission)ContextCompat.CheckSelfPermission(this, Manifest.Permission.BluetoothConnect) == Permission.Denied
+				  || (Permission)ContextCompat.CheckSelfPermission(this, Manifest.Permission.BluetoothScan) == Permission.Denied
 				)
 				{
 					ViewModel<AppRuntimePermissions>().IsBluetoothAllowed = false;
@@ -232,6 +232,8 @@ namespace QuabeVik.Droid
 
         private void showBluetoothPermissionDeniedConsequences()
         {
+            // The main page shows its Bluetooth warning while this is false.
+            ViewModel<AppRuntimePermissions>().IsBluetoothAllowed = false;
         }
 
         private void RequestBluetoothPermissions()

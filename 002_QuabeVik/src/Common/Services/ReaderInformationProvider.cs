@@ -43,9 +43,10 @@ namespace Common.Services
                     information.HasScanner = version.BarcodeEngineType != null;
                     information.MinimumCarrierPower = power.MinimumCarrierPower;
                     information.MaximumCarrierPower = power.MaximumCarrierPower;
-                    information.IsConnected = true;
                     Settings.LastConnectedReaderName = reader.DisplayName;
                     ReaderChangeNotification.ReaderOpened(version);
+                    // Set last, so that views refresh once the reconnection has been announced over
+                    information.IsConnected = true;
                 }
                 catch (Exception)
                 {
