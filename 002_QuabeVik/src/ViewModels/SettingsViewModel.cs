@@ -601,6 +601,10 @@ namespace QuabeVik.ViewModels
 			RaisePropertyChanged(nameof(InputSeparator));
 			RaisePropertyChanged(nameof(IsMultiInputEnabled));
 			RaisePropertyChanged(nameof(IsInputSeparatorAcceptable));
+			RaisePropertyChanged(nameof(HelpMessageInputSeparator));
+			RaisePropertyChanged(nameof(HelpMessagePadCharacter));
+			RaisePropertyChanged(nameof(IsPadCharacterAcceptable));
+			RaisePropertyChanged(nameof(IsSerialNumberAcceptable));
 		}
 
 		public void Shown()
