@@ -327,7 +327,7 @@ namespace TechnologySolutions.Rfid.AsciiProtocol.Commands
     }
 
     /// <summary>
-    /// ".vr": the reader's facts ("SN: serial", "FV: firmware", "BT: barcode engine" when it has one)
+    /// ".vr": the reader's facts ("SN: serial", "BT: barcode engine" when it has one)
     /// </summary>
     public class VersionInformationCommand : AsciiCommandBase
     {
@@ -337,12 +337,11 @@ namespace TechnologySolutions.Rfid.AsciiProtocol.Commands
         }
 
         public string SerialNumber { get; private set; }
-        public string FirmwareVersion { get; private set; }
         public string BarcodeEngineType { get; private set; }
 
         public override void BeginExecution()
         {
-            SerialNumber = FirmwareVersion = BarcodeEngineType = null;
+            SerialNumber = BarcodeEngineType = null;
         }
 
         protected override bool ProcessReply(IAsciiResponseLine line)
@@ -351,9 +350,6 @@ namespace TechnologySolutions.Rfid.AsciiProtocol.Commands
             {
                 case "SN":
                     SerialNumber = line.Value;
-                    return true;
-                case "FV":
-                    FirmwareVersion = line.Value;
                     return true;
                 case "BT":
                     BarcodeEngineType = line.Value;

@@ -14,8 +14,6 @@ namespace QuabeVik.Stubs.Reader
     /// </summary>
     public partial class StandInReader : IAsciiSerialTransport
     {
-        private const string FirmwareVersion = "3.2.7";
-
         private readonly object sync = new object();
         private readonly List<StandInTag> tags = new List<StandInTag>();
         private readonly Dictionary<string, Dictionary<string, string>> parameters = new Dictionary<string, Dictionary<string, string>>();
@@ -59,8 +57,6 @@ namespace QuabeVik.Stubs.Reader
                 }
             }
         }
-
-        public bool IsTriggerPressed => trigger != SwitchState.Off;
 
         /// <summary>
         /// The barcode in front of the engine; a running engine reads it at once
@@ -201,7 +197,6 @@ namespace QuabeVik.Stubs.Reader
                     break;
                 case ".vr":
                     Reply("SN: " + serialNumber);
-                    Reply("FV: " + FirmwareVersion);
                     if (hasBarcodeEngine)
                     {
                         Reply("BT: 2D imager");
