@@ -1,8 +1,11 @@
 using System;
 using System.Collections.Concurrent;
+using System.Linq;
+using System.Threading;
 using Android.Content;
 using Common.ViewModels;
 using GalaSoft.MvvmLight.Ioc;
+using QuabeVik.Core.Helpers;
 using QuabeVik.Core.Services;
 using QuabeVik.ViewModels;
 using QuabeVik.Stubs.Host;
@@ -70,6 +73,58 @@ namespace QuabeVik.Tests
             app.Host.Back();
         }
 
+        [Fact]
+        public void BluetoothWarningFollowsThePermissionAnswer()
+        {
+            var main = Locate.ViewModel<MainViewModel>();
+            app.Host.AnswerPermissions(false);
+            app.Host.Loop.Settle();
+            Assert.True(main.IsBTWarningRequired);
+
+            // Back in the foreground the app explains the refusal and asks again.
+            app.Host.Pause();
+            app.Host.Resume();
+            app.Host.Answer(1);
+            app.Host.AnswerPermissions(true);
+            app.Host.Loop.Settle();
+            Assert.False(main.IsBTWarningRequired);
+        }
+
+        [Fact]
+        public void HelpShowsTheHelpFileFromTheAssets()
+        {
+            app.Host.Loop.Invoke(() => Locate.ViewModel<MainViewModel>().ShowHelpCommand.Execute(null));
+            Assert.True(SpinWait.SpinUntil(() => Locate.ViewModel<HelpViewModel>().WebViewSource != null, 5000));
+            app.Host.Loop.Settle();
+            string page = app.Host.Screen.Render();
+            app.Host.Back();
+
+            Assert.Contains("=== Help ===", page);
+            Assert.Contains("web view: file:///android_asset/", page);
+            Assert.Contains("Scan a barcode, hold one RFID tag near the reader", page);
+        }
+
+        [Fact]
+        public void ConnectedReaderIsReconnectedAfterTheAppSleeps()
+        {
+            Settings.UseReaderExclusively = false;
+            var main = Locate.ViewModel<MainViewModel>();
+            var connect = Locate.ViewModel<ConnectViewModel>();
+            app.Host.Loop.Invoke(() => main.ChangeReaderCommand.Execute(null));
+            Assert.True(SpinWait.SpinUntil(() => connect.AvailableReaders.Count > 0, 5000));
+            app.Host.Loop.Invoke(() => connect.SelectedReader = connect.AvailableReaders.Single(r => r.Transport == StandInReaders.Bluetooth));
+            Assert.True(SpinWait.SpinUntil(() => main.Information.IsConnected, 5000));
+            app.Host.Loop.Settle();
+            Assert.Equal("1128-000421", main.ConnectedReaderMessage);
+
+            app.Host.Pause();
+            app.Host.Loop.Settle();
+            Assert.Equal("No Reader Connected", main.ConnectedReaderMessage);
+            app.Host.Resume();
+            Assert.True(SpinWait.SpinUntil(() => main.Information.IsConnected, 5000));
+            Assert.Equal("1128-000421", main.ConnectedReaderMessage);
+        }
+
         public class StartedApp : IDisposable
         {
             public readonly ConcurrentQueue<string> Output = new ConcurrentQueue<string>();
@@ -77,7 +132,8 @@ namespace QuabeVik.Tests
             public StartedApp()
             {
                 StandInReaders.Register(false);
-                Host = AndroidHost.Start(new[] { "com.datalogic.scan" }, true, Output.Enqueue);
+                // The Bluetooth permission request stays open for the permission test to answer.
+                Host = AndroidHost.Start(new[] { "com.datalogic.scan" }, null, Output.Enqueue);
                 FirstPage = Host.Screen.Render();
             }
 

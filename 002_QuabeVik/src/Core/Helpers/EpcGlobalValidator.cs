@@ -219,6 +219,12 @@ namespace QuabeVik.Core.Helpers
                 isValid = false;
             }
 
+            else if (allowZeroPassword == false && password == ZeroPassword)
+            {
+                correctedValue = defaultValue;
+                isValid = false;
+            }
+
             return isValid;
         }
 
