@@ -24,6 +24,7 @@ namespace QuabeVik
         private static TechnologySolutions.Rfid.AsciiProtocol.Extensions.IReaderConnectionManager readerConnectionManager;
         private static ViewModelLocator locator;
         private bool isResumed;
+        private bool isUsbCheckRunning;
 
         public App()
         {
@@ -234,8 +235,13 @@ namespace QuabeVik
 
             // Set before the timer starts so that the first tick is not ignored.
             isResumed = true;
-            // The check runs every 2000 ms until it returns false.
-            SimpleIoc.Default.GetInstance<IRecurringTimerService>().StartTimer(TimeSpan.FromMilliseconds(2000), CheckForUsbReconnect);
+            // The check runs every 2000 ms until it returns false; a check still running from
+            // before a short sleep carries on instead of a second one starting.
+            if (!isUsbCheckRunning)
+            {
+                isUsbCheckRunning = true;
+                SimpleIoc.Default.GetInstance<IRecurringTimerService>().StartTimer(TimeSpan.FromMilliseconds(2000), CheckForUsbReconnect);
+            }
         }
 
         // Every time we wake-up we should check for an available reader, the AutoDetect feature of the connection manager
@@ -273,6 +279,7 @@ namespace QuabeVik
                 }
             }
 
+            isUsbCheckRunning = isResumed;
             return isResumed;
         }
 

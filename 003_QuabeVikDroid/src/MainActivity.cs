@@ -108,9 +108,9 @@ namespace QuabeVik.Droid
 			// Act accordingly.
 			if ( requestCode == bluetoothPermissionsRequestCode )
 			{
-				// Starts as true so an empty result array, as when the request is cancelled,
-				// counts as permitted; every entry must be Granted otherwise.
-				bool permitted = true;
+				// An empty result array, as when the request is cancelled, counts as refused;
+				// otherwise every entry must be Granted.
+				bool permitted = grantResults.Length > 0;
 				foreach ( Permission grantResult in grantResults )
 				{
 					permitted = permitted && ( grantResult == Permission.Granted);

@@ -42,7 +42,7 @@ namespace QuabeVik.Tests
             writer = new TagWriter(commander, switches, null, information, queue, new SoundPlayer()) { IsEnabled = true };
             Configure(EncodingType.Hex);
             TransportRegistry.Register(reader);
-            manager.ConnectAsync(manager.ListAvailableReadersAsync().Result.Single(r => r.Transport == reader)).Wait();
+            Connect();
             Drain();
         }
 
@@ -124,6 +124,20 @@ namespace QuabeVik.Tests
         }
 
         [Fact]
+        public void ReaderConnectedWhileDisabledTakesTheTriggerOnceEnabled()
+        {
+            writer.IsEnabled = false;       // another page is shown
+            Drain();
+            manager.Disconnect().Wait();
+            Connect();
+            Drain();
+            writer.IsEnabled = true;
+            Drain();
+            Scan(NewEpc);
+            Assert.Equal(NewEpc, writer.SourceData);
+        }
+
+        [Fact]
         public void WritesTheTagNamedByTheTemporaryEpcBarcode()
         {
             Configure(EncodingType.Hex, temporary: true);
@@ -169,6 +183,8 @@ namespace QuabeVik.Tests
             Assert.Contains(result, writer.ResultMessage);
             Assert.Equal(result.StartsWith("Tag") ? new[] { NewEpc } : new string[0], tags.Select(tag => tag.Epc).Where(epc => epc == NewEpc));
         }
+
+        private void Connect() => manager.ConnectAsync(manager.ListAvailableReadersAsync().Result.Single(r => r.Transport == reader)).Wait();
 
         private StandInTag Put(string epc, int rssi = -40)
         {

@@ -103,7 +103,7 @@ namespace QuabeVik.Core
                     if (partition == null)
                     {
                         this.IsSourceDataValid = false;
-                        this.ErrorMessage = "Cannot find partition for: " + this.globalCompanyPrefix;
+                        this.ErrorMessage = "Cannot find partition for: " + gcpString;
                         return;
                     }
 

@@ -73,6 +73,9 @@ namespace QuabeVik.ViewModels
                     // Closed notification
                     IsReconnecting = false;
                     reconnectingReaderName = null;
+                    this.RaisePropertyChanged(nameof(ConnectedReaderMessage));
+                    this.RaisePropertyChanged(nameof(IsSubtitleVisible));
+                    this.RaisePropertyChanged(nameof(ReaderInstructionMessage));
                 },
                 reader =>
                 {

@@ -610,7 +610,7 @@ namespace QuabeVik.ViewModels
 		public void Shown()
 		{
 			RaisePropertyChanged(nameof(UseReaderExclusively));
-			RaisePropertyChanged("KeepReaderOn");
+			RaisePropertyChanged(nameof(KeepScreenOn));
 			// Settings may have changed while the page was hidden, so the encoder and all
 			// dependent properties are refreshed.
 			SetTagEncoder();

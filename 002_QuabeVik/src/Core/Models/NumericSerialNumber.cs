@@ -83,9 +83,9 @@ namespace QuabeVik.Core.Models
         public bool IsValidValue(string value)
         {
             var isValid = Int64.TryParse(value, out var rawValue);
-            // Upper bound: with bitLength 38, values 0 to 274877906943 pass.
+            // Bounds: with bitLength 38, values 0 to 274877906943 pass.
             if (isValid)
-                isValid = rawValue < (1L << this.bitLength);
+                isValid = rawValue >= 0 && rawValue < (1L << this.bitLength);
 
             return isValid;
         }

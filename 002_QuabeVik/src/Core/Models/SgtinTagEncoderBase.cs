@@ -112,9 +112,9 @@ namespace QuabeVik.Core.Models
                 var remaining = upcToCheck.Substring(1);
 
                 var gcpLength = GlobalCompanyPrefixLength(remaining);
-                // A length of 0 (excluded prefix) or -1 (not found) skips all checks below without
-                // setting IsSourceDataValid to false, so the data stays valid while partition
-                // stays null.
+                // A length of 0 (excluded prefix) or -1 (not found) skips all checks below;
+                // GlobalCompanyPrefixLength has already marked the source data invalid and set
+                // the error message.
                 if (gcpLength > 0) // if unknown prefix - could it be because adding zero turned a 2 digit UPC into a 3 digit GS1 where 3 is an identifier for a US code?
                 {
                     var proposedGcp = remaining.Substring(0, gcpLength);

@@ -64,8 +64,8 @@ namespace QuabeVik.Core.Services
             get { return isEnabled; }
             set
             {
-                // Reset only when the flag actually changes to false. Enabling it is picked up the
-                // next time the trigger is configured.
+                // Reset only when the flag actually changes to false. Enabling it configures the
+                // trigger again, turning its reports back on.
                 if (Set(ref isEnabled, value) && !isEnabled)
                 {
                     serialQueue.DispatchAsync(() =>
@@ -79,6 +79,10 @@ namespace QuabeVik.Core.Services
                             ResetToDisconnectedState();
                         }
                     });
+                }
+                else if (isEnabled)
+                {
+                    ConfigureTriggerAsync();
                 }
             }
         }
@@ -399,13 +403,15 @@ namespace QuabeVik.Core.Services
                 {
                     try
                     {
-                        // Exceptions are caught and dropped, so a failed initialisation leaves the
-                        // state as it was before.
+                        // A failed initialisation leaves the state as it was before and shows
+                        // the error.
                         InitialiseDevice();
                         ResetToStartState();
                     }
-                    catch (Exception)
+                    catch (Exception ex)
                     {
+                        ResultMessage = ex.Message;
+                        WasLastOperationSuccessful = false;
                     }
                 },
                 () => ResetToDisconnectedState(),
