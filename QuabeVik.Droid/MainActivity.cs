@@ -219,15 +219,15 @@ namespace QuabeVik.Droid
 				return;
 			}
 
-			var promptForAccepance = new Android.App.AlertDialog.Builder(this);
-			promptForAccepance.SetMessage("Permission is required to connect to CYNENIA Readers over Bluetooth")
-			                  .SetTitle("Allow Bluetooth (nearby devices)?");
-			promptForAccepance.SetPositiveButton("Show Permission Dialog", (sender, args) => { RequestBluetoothPermissions(); });
-			promptForAccepance.SetNeutralButton("Cancel", (sender, args) => { return; });
+			var promptForAcceptance = new Android.App.AlertDialog.Builder(this);
+			promptForAcceptance.SetMessage("Permission is required to connect to CYNENIA Readers over Bluetooth")
+			                   .SetTitle("Allow Bluetooth (nearby devices)?");
+			promptForAcceptance.SetPositiveButton("Show Permission Dialog", (sender, args) => { RequestBluetoothPermissions(); });
+			promptForAcceptance.SetNeutralButton("Cancel", (sender, args) => { return; });
 			// The counter is incremented before Show, so the dialog counts even if it is dismissed
 			// without choosing.
 			showBluetoothPermissionRationaleCount++;
-			promptForAccepance.Create().Show();
+			promptForAcceptance.Create().Show();
 		}
 
         private void showBluetoothPermissionDeniedConsequences()

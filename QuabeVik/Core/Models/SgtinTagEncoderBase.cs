@@ -148,7 +148,7 @@ namespace QuabeVik.Core.Models
                     }
 
                     // serial number if exists
-                    long srialNumberNumeric = -1;
+                    long serialNumberNumeric = -1;
 
                     if (!string.IsNullOrEmpty(serialNumberData))
                     {
@@ -160,12 +160,12 @@ namespace QuabeVik.Core.Models
                         else
                         {
                             serialNumberData = serialNumberData.Substring(2);
-                            if (!serialNumberData.IsNumeric(out srialNumberNumeric))
+                            if (!serialNumberData.IsNumeric(out serialNumberNumeric))
                             {
                                 IsSourceDataValid = false;
                                 ErrorMessage = "GTIN contains non-numeric serial number";
                             }
-                            else if (srialNumberNumeric >= (1L << 38))
+                            else if (serialNumberNumeric >= (1L << 38))
                             {
                                 IsSourceDataValid = false;
                                 ErrorMessage = "Serial number is too big";
@@ -180,7 +180,7 @@ namespace QuabeVik.Core.Models
                         indicatorDigit = indicator;
                         globalCompanyPrefix = proposedGcp;
                         itemRef = proposedItemRef;
-                        serialNumberValue = srialNumberNumeric;
+                        serialNumberValue = serialNumberNumeric;
                     }
                 }
             }

@@ -827,7 +827,7 @@ namespace QuabeVik.Core.Services
                                 // includes locking when that is configured.
                                 Encoder.NextValue();
                                 CanRevertLastOperation = true;
-                                SuccesfulCompletionAlertAsync();
+                                SuccessfulCompletionAlertAsync();
                             }
                             else
                             {
@@ -914,14 +914,14 @@ namespace QuabeVik.Core.Services
             targetTag.NewEpc = Encoder.EncodedEpcHex;
             // Bit 8 of the PC is tested here and cleared by ModifyPCWordToggleIndicator, since
             // isISO is never passed as true from this class.
-            var setTidFlagInNewtPc = targetTag.Pc.HasValue && (targetTag.Pc.Value & 0x0100) == 0x0100;
+            var setTidFlagInNewPc = targetTag.Pc.HasValue && (targetTag.Pc.Value & 0x0100) == 0x0100;
             // NewEpc and Epc are hex strings, so differing lengths mean a different word count and
             // the PC length field must be rewritten with it.
             var adjustPcWordLength = targetTag.NewEpc.Length != targetTag.Epc.Length;
-            if (setTidFlagInNewtPc || adjustPcWordLength)
+            if (setTidFlagInNewPc || adjustPcWordLength)
             {
                 var newPc = targetTag.Pc.Value;
-                if (setTidFlagInNewtPc)
+                if (setTidFlagInNewPc)
                 {
                     newPc = ModifyPCWordToggleIndicator(newPc);
                 }
@@ -1402,7 +1402,7 @@ namespace QuabeVik.Core.Services
                 // Signals
                 if (WasLastOperationSuccessful)
                 {
-                    SuccesfulCompletionAlertAsync();
+                    SuccessfulCompletionAlertAsync();
                     // The encoder value is stepped back only on success, matching the NextValue
                     // call made after a successful write.
                     Encoder.PreviousValue();
@@ -1489,7 +1489,7 @@ namespace QuabeVik.Core.Services
         /// Plays a different sound accordingly
         /// </summary>
         /// <remarks>To be executed on <see cref="serialQueue"/></remarks>
-        private void SuccesfulCompletionAlertAsync()
+        private void SuccessfulCompletionAlertAsync()
         {
             serialQueue.DispatchAsync(() =>
             {
@@ -1672,18 +1672,18 @@ namespace QuabeVik.Core.Services
                 lockPayload.KillPasswordRestriction = PasswordRestriction.Lock;
                 lockCommand.LockPayload = lockPayload.Payload;
                 
-                var isTaglocked = false;
+                var isTagLocked = false;
                 lockCommand.TransponderReceived += (object sender, TransponderDataEventArgs e) =>
                 {
                     if (e.Transponder.IsLockSuccess && e.Transponder.Epc.Equals(targetTag.NewEpc, StringComparison.OrdinalIgnoreCase))
                     {
-                        isTaglocked = true;
+                        isTagLocked = true;
                     }
                 };
 
                 commander.Execute(lockCommand);
 
-                if (!isTaglocked)
+                if (!isTagLocked)
                 {
                     WasLastOperationSuccessful = false;
                     ResultMessage = "!!! Tag did not Lock !!!";
@@ -1724,9 +1724,9 @@ namespace QuabeVik.Core.Services
         /// Resolves a detection power setting between minimum and maximum given sensitivity value between 0..100 inclusively representing minumum..maximum respectively
         /// </summary>
         /// <param name="information">The <see cref="ReaderInformation"/></param>
-        /// <param name="sensistivity">The input sensitivity between 0..100</param>
+        /// <param name="sensitivity">The input sensitivity between 0..100</param>
         /// <returns>A power value related to the specific reader</returns>
-        public static int DetectionPower(Common.Models.ReaderInformation information, int sensistivity)
+        public static int DetectionPower(Common.Models.ReaderInformation information, int sensitivity)
         {
             // The range stays within min..max only while sensitivity is kept between 0 and 100. No
             // clamping is done here.
@@ -1739,7 +1739,7 @@ namespace QuabeVik.Core.Services
             var delta = (information.MaximumCarrierPower - information.MinimumCarrierPower) / 100.0;
             // Adding 0.5 before the cast rounds to the nearest step for non-negative values.
             // Example: min 10, max 30, sensitivity 50 gives delta 0.2, offset 10, power 20.
-            var offset = (int)((sensistivity * delta) + 0.5);
+            var offset = (int)((sensitivity * delta) + 0.5);
             return information.MinimumCarrierPower + offset;
         }
     }
