@@ -74,8 +74,7 @@ namespace QuabeVik.Droid
 				// and case-sensitive, so "honeywell" would not match.
 				string Manufacturer = Build.Manufacturer ?? "";
 				string Model = Build.Model ?? "";
-				bool modelMatches = whitelist.Where(device => (device.Manufacturer == Manufacturer && device.Model == Model)).FirstOrDefault() != null? true : false;
-				return modelMatches;
+				return whitelist.Where(device => (device.Manufacturer == Manufacturer && device.Model == Model)).FirstOrDefault() != null;
 			}
 		}
 

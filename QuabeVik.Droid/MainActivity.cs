@@ -180,7 +180,7 @@ namespace QuabeVik.Droid
 		{
 			// The nearby-device Bluetooth permissions exist only from API 31, so earlier versions
 			// skip the check and leave IsBluetoothAllowed untouched.
-			if ( (int)Build.VERSION.SdkInt >= 31)	// Api31 is SAPI
+			if ( Build.VERSION.SdkInt >= BuildVersionCodes.S )
 			{
 				if ( (Permission)ContextCompat.CheckSelfPermission(this, Manifest.Permission.BluetoothConnect)    == Permission.Denied
 				  || (Permission)ContextCompat.CheckSelfPermission(this, Manifest.Permission.BluetoothScan) == Permission.Denied
@@ -207,7 +207,7 @@ namespace QuabeVik.Droid
 
 		private void OfferBluetoothPermissionRationale()
 		{
-			if ( (int)Build.VERSION.SdkInt < 31)	// Api31 is SAPI
+			if ( Build.VERSION.SdkInt < BuildVersionCodes.S )
 			{
 				return;
 			}

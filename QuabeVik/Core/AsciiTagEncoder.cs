@@ -72,11 +72,10 @@ namespace QuabeVik.Core
 
         public bool IsInputSeparatorValid(string value)
         {
-            var validString = value;
             // Each character must fit in one byte for its ASCII hex to be two digits.
-            for (var index = 0; index < validString.Length; index++)
+            for (var index = 0; index < value.Length; index++)
             {
-                if (validString[index] > 0xFF)
+                if (value[index] > 0xFF)
                 {
                     return false;
                 }

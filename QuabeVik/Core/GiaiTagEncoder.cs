@@ -168,8 +168,8 @@ namespace QuabeVik.Core
                     throw new Exception("Cannot find partition for: " + this.globalCompanyPrefix);
                 }
                 var remainingBinaryString = headerString + Convert.ToString(this.partition.PartitionValue, 2).PadLeft(3, '0')
-                    + Convert.ToString(long.Parse(this.globalCompanyPrefix), 2).PadLeft((int)this.partition.GcpBits, '0')
-                    + Convert.ToString(long.Parse(this.individualAssetReference), 2).PadLeft((int)this.partition.OtherBits, '0');
+                    + Convert.ToString(long.Parse(this.globalCompanyPrefix), 2).PadLeft(this.partition.GcpBits, '0')
+                    + Convert.ToString(long.Parse(this.individualAssetReference), 2).PadLeft(this.partition.OtherBits, '0');
                 // 8 + 3 + 3 + 82 = 96, so any overflow of a field shows up as a length mismatch.
                 if (remainingBinaryString.Length != 96)
                 {

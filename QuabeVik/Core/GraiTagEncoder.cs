@@ -254,8 +254,8 @@ namespace QuabeVik.Core
                     throw new Exception("Cannot find partition for: " + this.globalCompanyPrefix);
                 }
                 var remainingBinaryString = headerString + Convert.ToString(this.partition.PartitionValue, 2).PadLeft(3, '0')
-                    + Convert.ToString(long.Parse(this.globalCompanyPrefix), 2).PadLeft((int)this.partition.GcpBits, '0')
-                    + Convert.ToString(long.Parse(this.assetType), 2).PadLeft((int)this.partition.OtherBits, '0')
+                    + Convert.ToString(long.Parse(this.globalCompanyPrefix), 2).PadLeft(this.partition.GcpBits, '0')
+                    + Convert.ToString(long.Parse(this.assetType), 2).PadLeft(this.partition.OtherBits, '0')
                     + Convert.ToString(serialNumberValue, 2).PadLeft(38, '0');
                 if (remainingBinaryString.Length != 96)
                 {

@@ -14,8 +14,7 @@ namespace QuabeVik.Core.Helpers
 
             foreach (char c in value)
             {
-                var i = (int)c;
-                var v = i & 0xff;
+                var v = c & 0xff;
                 hex.Append(v.ToString(makeUpperCase ? "X2" : "x2"));
             }
 

@@ -157,8 +157,7 @@ namespace QuabeVik.Core.Models
             }
 
             value--;
-            string newUnpaddedValue = value.ToString(String.Format(AsciiSerialNumber.variablePaddingFormat, this.requiredDigits));
-            Value = newUnpaddedValue;
+            Value = value.ToString(String.Format(AsciiSerialNumber.variablePaddingFormat, this.requiredDigits));
             return true;
         }
     }

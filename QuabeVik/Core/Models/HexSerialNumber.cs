@@ -116,9 +116,7 @@ namespace QuabeVik.Core.Models
 
         public bool Increment()
         {
-            // The second argument is the number base 16, not the digit count; it only happens to
-            // equal maxSupportedDigits.
-            ulong value = Convert.ToUInt64(this.Value, HexSerialNumber.maxSupportedDigits);
+            ulong value = Convert.ToUInt64(this.Value, 16);
             if (value == ulong.MaxValue)
             {
                 this.ErrorMessage = "Value has reached absolute limit!";
@@ -142,7 +140,7 @@ namespace QuabeVik.Core.Models
 
         public bool Decrement()
         {
-            ulong value = Convert.ToUInt64(this.Value, HexSerialNumber.maxSupportedDigits);
+            ulong value = Convert.ToUInt64(this.Value, 16);
             if (value == 0)
             {
                 this.ErrorMessage = "Value is zero!";
@@ -150,8 +148,7 @@ namespace QuabeVik.Core.Models
             }
 
             value--;
-            string newUnpaddedValue = value.ToString(String.Format(HexSerialNumber.variablePaddingFormat, this.requiredDigits));
-            Value = newUnpaddedValue;
+            Value = value.ToString(String.Format(HexSerialNumber.variablePaddingFormat, this.requiredDigits));
             return true;
         }
     }

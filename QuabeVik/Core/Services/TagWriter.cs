@@ -812,7 +812,7 @@ namespace QuabeVik.Core.Services
                                 ResultMessage = "Locking Target Tag...";
                                 // With kill enabled, an empty kill password becomes eight zeros so
                                 // LockTag still gets a valid 8-hex-digit value.
-                                var killPassword = Configuration.UseKill ? (Configuration.KillPassword.Length > 0 ? Configuration.KillPassword : "00000000") : null;
+                                var killPassword = Configuration.UseKill ? (Configuration.KillPassword.Length > 0 ? Configuration.KillPassword : EpcGlobalValidator.ZeroPassword) : null;
                                 LockTag(Configuration.Password, Configuration.UsePermalocking, killPassword);
                             }
                             if (WasLastOperationSuccessful)
@@ -1459,8 +1459,7 @@ namespace QuabeVik.Core.Services
                 buzz.AlertDuration = AlertDuration.TIMES_6_OF_10_MS;
 
                 // Asynchronously play sound effect
-                string EmbeddedAudioResourceName = "QuabeVik.Core.Sounds.error" + soundSuffix();
-                soundPlayer.PlayEmbeddedResource(EmbeddedAudioResourceName);
+                soundPlayer.PlayEmbeddedResource("QuabeVik.Core.Sounds.error" + soundSuffix());
 
                 commander.Execute(buzz);
                 RestoreDefaultAlert();
@@ -1499,8 +1498,7 @@ namespace QuabeVik.Core.Services
                 buzz.VibrateEnabled = TriState.NO;
 
                 // Asychronously play sound effect
-                string EmbeddedAudioResourceName = "QuabeVik.Core.Sounds.success" + soundSuffix();
-                soundPlayer.PlayEmbeddedResource(EmbeddedAudioResourceName);
+                soundPlayer.PlayEmbeddedResource("QuabeVik.Core.Sounds.success" + soundSuffix());
 
                 buzz.BuzzerTone = BuzzerTone.B_2093;
                 buzz.AlertDuration = AlertDuration.TIMES_10_OF_10_MS;
@@ -1637,7 +1635,7 @@ namespace QuabeVik.Core.Services
                 {
                     // The revert writes zeros over the same words the password write changed,
                     // which takes 2 words, or 4 when a kill password was written.
-                    revertCommand.Data = "00000000";
+                    revertCommand.Data = EpcGlobalValidator.ZeroPassword;
                     revertCommand.Offset = 2;
                 }
                 else
